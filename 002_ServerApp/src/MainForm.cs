@@ -10,7 +10,6 @@ using Windows.Management.Deployment;
 using Windows.Foundation;
 using Windows.Storage;
 using System.Text.RegularExpressions;
-using Windows.Storage.Streams;
 using System.Security.Principal;
 using System.Security.Cryptography.X509Certificates;
 using System.Diagnostics;
@@ -54,6 +53,10 @@ namespace ServerApp
             string filePath = currentAssem.Location;
             string outFilePath;
 
+            if (AssociationRegistrationHelper.CheckFileAssociation(REG_DESKTOP_FILE_EXTENSION_WITH_DOT, REG_DESKTOP_DOCUMENT_NAME, filePath) != AssociationRegistrationStatus.AlreadyExist)
+                AssociationRegistrationHelper.RegisterFileAssociation(REG_DESKTOP_FILE_EXTENSION_WITH_DOT, REG_DESKTOP_DOCUMENT_NAME, filePath, REG_DESKTOP_DOCUMENT_DEFAULT_TEXT);
+            AssociationRegistrationHelper.RegisterProtocolAssociation(REG_DESKTOP_PROTOCOL, filePath, REG_DESKTOP_PROTOCOL_FRIENDLY_NAME);
+
             //Werte sind in maskiert z.b. %2F %3A %3F
 
             string cmdLineArgs = Environment.CommandLine;//Escape Maskierung rausnehmen
@@ -80,12 +83,14 @@ namespace ServerApp
 
             if (decodedCmdLineArgs.ToUpper().Contains("?DEBUG=TRUE"))
             {
-                decodedCmdLineArgs = decodedCmdLineArgs.ToUpper().Replace("?DEBUG=TRUE", "");
+                decodedCmdLineArgs = Regex.Replace(decodedCmdLineArgs, @"\?DEBUG=TRUE", "", RegexOptions.IgnoreCase);
                 debug = true;
                 this.tbCommandLine.Visible = true;
             }
 
-            int pos = decodedCmdLineArgs.LastIndexOf("ServerApp.exe") + 15;
+            // the workload follows the program name, its closing quote if it has one, and a blank
+            int pos = decodedCmdLineArgs.LastIndexOf("ServerApp.exe") + 13;
+            pos += decodedCmdLineArgs.Substring(pos).StartsWith("\"") ? 2 : 1;
             outFilePath = pos < decodedCmdLineArgs.Length ? decodedCmdLineArgs.Substring(pos) : "";
 
             if (!String.IsNullOrEmpty(outFilePath))
@@ -103,7 +108,7 @@ namespace ServerApp
         {
             PackageManager pm = new PackageManager();
 
-            IEnumerable<Windows.ApplicationModel.Package> packages = pm.FindPackagesForUser(System.Security.Principal.WindowsIdentity.GetCurrent().User.Value);
+            IEnumerable<Windows.ApplicationModel.Package> packages = pm.FindPackagesForUser(""); // an empty id is the current user
 
             foreach (Windows.ApplicationModel.Package p in packages)
             {
