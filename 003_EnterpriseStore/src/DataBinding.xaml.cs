@@ -15,7 +15,6 @@ using System.Xml;
 using Microsoft.Win32;
 
 using Windows.ApplicationModel;
-using Windows.ApplicationModel.Resources;
 
 namespace Enterprise_Store
 {
