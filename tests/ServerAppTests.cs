@@ -29,6 +29,7 @@ namespace Tests
             Environment.SetEnvironmentVariable("TEMP", Path.Combine(home, "temp"));
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(home, "registry"));
             Environment.SetEnvironmentVariable("STARTED", Path.Combine(home, "started.txt"));
+            Environment.SetEnvironmentVariable("PROCESSOR_ARCHITECTURE", "AMD64"); // as 64-bit Windows sets it
 
             // A tiny program that notes where it ran and with which arguments.
             tool = Path.Combine(home, "Tool.exe");
@@ -142,8 +143,8 @@ namespace Tests
         [Fact]
         public void WindowsLegacyAppStartsTheProgramWithItsArguments()
         {
-            Assert.True(Closes("daipp://WindowsLegacyApp?exePath=" + home + "\\Tool.exe one two"));
-            Assert.Equal(new[] { home + "|one two" }, Started);
+            Assert.True(Closes("daipp://WindowsLegacyApp?exePath=" + home + "\\Tool.exe one --two=2"));
+            Assert.Equal(new[] { home + "|one --two=2" }, Started);
         }
 
         [Fact]
@@ -156,7 +157,7 @@ namespace Tests
         [Fact]
         public void InternalWin8AppInstallsThePackageWithItsDependenciesAndActivatesIt()
         {
-            Package(Path.Combine(home, "pkg", "Dependencies"), "Acme.Dependency", "1.0.0.0");
+            Package(Path.Combine(home, "pkg", "Dependencies", "x64"), "Acme.Dependency", "1.0.0.0");
             Package(Path.Combine(home, "pkg"), "Acme.Tool", "1.0.0.0");
 
             Assert.True(Closes(InternalApp("Acme.Tool")));
@@ -208,12 +209,14 @@ namespace Tests
             Assert.Contains("Protocol syntax error.", Show("daipp://WindowsLegacyApp"));
             Assert.Contains("Protocol syntax error. It should be something like daipp://windowsStoreWin8app", Show("daipp://WindowsStoreWin8App?identityName=a?appID=b"));
             Assert.Contains("Attention the file " + home + "\\None.exe does not exist", Show("daipp://WindowsLegacyApp?exePath=" + home + "\\None.exe"));
+            Assert.Contains("Protocol syntax error. It should be something like daipp://WindowsLegacyApp", Show("daipp://WindowsLegacyApp?exePath=" + home + "\\Tool"));
 
             File.WriteAllText(Path.Combine(home, "Broken.appx"), "not a zip");
             string shown = Show("daipp://InternalWin8App?identityName=Broken?appID=App?PackagePath=" + home + "\\Broken.appx");
             Assert.Contains("Error code: ", shown);
             Assert.Contains("\nError text: ", shown);
             Assert.Contains("\nUnable to launch the application", shown);
+            Assert.Contains("\nBroken installed.", shown); // the progress ends
         }
 
         [Fact]

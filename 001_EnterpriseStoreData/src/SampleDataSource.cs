@@ -29,7 +29,7 @@ namespace Enterprise_Store.Data
         internal static StorageFile file = null;
 
         /// <summary>
-        /// Set when the XML cannot be loaded and cleared by getError, so each error is reported
+        /// Set when the XML or its settings cannot be read and cleared by getError, so each error is reported
         /// once.
         /// </summary>
         private static string _error = null;
@@ -378,8 +378,8 @@ namespace Enterprise_Store.Data
                             for (uint i = 0; i < xmlErrorMessagesCount; i++)
                             {
                                 // Every Error element must carry a name attribute; one without it
-                                // throws here, and the outer catch then silently skips all
-                                // remaining settings.
+                                // throws here, and the outer catch skips all remaining settings
+                                // and records the error for getError.
                                 if (xmlErrorMessages.Item(i).Attributes.GetNamedItem("name").InnerText=="URIFormatException")
                                 {
                                     App.errorURIMessage = xmlErrorMessages.Item(i).InnerText;
@@ -412,6 +412,7 @@ namespace Enterprise_Store.Data
                 }
                 catch (Exception)
                 {
+                    _error = App.errorXMLEncoding;
                 }
             }
 

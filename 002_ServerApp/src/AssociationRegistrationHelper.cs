@@ -133,6 +133,7 @@ namespace ServerApp
                     return associationRegistrationStatus;
                 }
 
+                key.Close();
                 key = Registry.ClassesRoot.OpenSubKey(fileType, false);
 
                 //no file type registered

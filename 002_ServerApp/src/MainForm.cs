@@ -27,7 +27,7 @@ namespace ServerApp
             InitializeComponent();
         }
 
-        private bool installing = false;
+        private volatile bool installing = false;
         private bool debug = false;
 
         private const string WSA_FILE_EXTENSION = @"wsaparam";
@@ -160,9 +160,9 @@ namespace ServerApp
                 {
                     case "WINDOWSLEGACYAPP":
                         {
-                            if (args.Length == 1) 
+                            if (args.Length == 1 && args[0].ToUpper().LastIndexOf(".EXE") >= args[0].IndexOf("=") + 1) 
                             {
-                                int iParamValStartPos = args[0].LastIndexOf("=") + 1;
+                                int iParamValStartPos = args[0].IndexOf("=") + 1;
                                 int iParamValEndPos = args[0].ToUpper().LastIndexOf(".EXE");
                                 string exeParams = args[0];                               
                                 string exePath = exeParams.Substring(iParamValStartPos, iParamValEndPos - iParamValStartPos + 4);
@@ -272,6 +272,7 @@ namespace ServerApp
                                         if (null != sr)
                                         {
                                             string versionLine = sr.ReadLine();
+                                            sr.Close();
                                             string[] versionArray = versionLine.Split('.');
                                             if (versionArray.Length!=4)
                                             {
@@ -320,6 +321,7 @@ namespace ServerApp
                                                     };
 
                                                     opCompletedEvent.WaitOne();
+                                                    opCompletedEvent.Close();
                                                     display(0, null);
                                                     Thread.Sleep(100);
 
@@ -342,6 +344,11 @@ namespace ServerApp
                                                         display(3, "Uninstallation status unknown");
                                                         package = null;
                                                     }	
+                                                    if (package != null) // the package stays: its data goes back
+                                                    {
+                                                        Directory.Move(pathTempSample + "\\LocalState", pathLocalSample);
+                                                        Directory.Move(pathTempSample + "\\Settings", pathSettingsSample);
+                                                    }
                                                 }
                                             }
                                         }
@@ -456,7 +463,7 @@ namespace ServerApp
                 string LocalArchitecture = string.Empty;
                 switch (System.Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE"))
                 {
-                    case @"amd64":
+                    case @"AMD64":
                         LocalArchitecture = "x64";
                         break;
                     case @"x86":
@@ -492,6 +499,7 @@ namespace ServerApp
                 opCompletedEvent.Set();
             };
             opCompletedEvent.WaitOne();
+            opCompletedEvent.Close();
             display(0, null);
 
             return deploymentOperation;
@@ -559,6 +567,7 @@ namespace ServerApp
                     installing = false;
                     break;
                 case 1:
+                    installing = true;
                     Thread backgroundThread = new Thread(new ParameterizedThreadStart(startProgress));
                     backgroundThread.Start(data);
                     break;
@@ -579,7 +588,6 @@ namespace ServerApp
         }
         private void startProgress(object appName)
         {
-            installing = true;
             display(3, (string)appName + "...");
 
             while (installing)
