@@ -29,8 +29,8 @@ namespace Enterprise_Store.Data
         internal static StorageFile file = null;
 
         /// <summary>
-        /// Set when the XML or its settings cannot be read and cleared by getError, so each error is reported
-        /// once.
+        /// Set when the XML or its settings cannot be read and cleared by getError, so each error
+        /// is reported once.
         /// </summary>
         private static string _error = null;
 
