@@ -51,7 +51,7 @@ namespace ServerApp
 
             Assembly currentAssem = Assembly.GetEntryAssembly();
             string filePath = currentAssem.Location;
-            string outFilePath;
+            string workload;
 
             if (AssociationRegistrationHelper.CheckFileAssociation(REG_DESKTOP_FILE_EXTENSION_WITH_DOT, REG_DESKTOP_DOCUMENT_NAME, filePath) != AssociationRegistrationStatus.AlreadyExist)
                 AssociationRegistrationHelper.RegisterFileAssociation(REG_DESKTOP_FILE_EXTENSION_WITH_DOT, REG_DESKTOP_DOCUMENT_NAME, filePath, REG_DESKTOP_DOCUMENT_DEFAULT_TEXT);
@@ -60,7 +60,7 @@ namespace ServerApp
             //Werte sind in maskiert z.b. %2F %3A %3F
 
             string cmdLineArgs = Environment.CommandLine;//Escape Maskierung rausnehmen
-            string targetPath = "";
+            string decodedChar = "";
             string decodedCmdLineArgs = "";
             for (int maskIndex = 0; maskIndex < cmdLineArgs.Length; maskIndex++)
             {
@@ -71,9 +71,9 @@ namespace ServerApp
 
                     string hex = string.Concat(char1, char2);
 
-                    targetPath = char.ConvertFromUtf32(Convert.ToInt32(hex, 16));
+                    decodedChar = char.ConvertFromUtf32(Convert.ToInt32(hex, 16));
                     maskIndex = maskIndex + 2;
-                    decodedCmdLineArgs = decodedCmdLineArgs + targetPath.Replace("\\\\", "\\");
+                    decodedCmdLineArgs = decodedCmdLineArgs + decodedChar.Replace("\\\\", "\\");
                 }
                 else
                 {
@@ -91,12 +91,12 @@ namespace ServerApp
             // the workload follows the program name, its closing quote if it has one, and a blank
             int pos = decodedCmdLineArgs.LastIndexOf("ServerApp.exe") + 13;
             pos += decodedCmdLineArgs.Substring(pos).StartsWith("\"") ? 2 : 1;
-            outFilePath = pos < decodedCmdLineArgs.Length ? decodedCmdLineArgs.Substring(pos) : "";
+            workload = pos < decodedCmdLineArgs.Length ? decodedCmdLineArgs.Substring(pos) : "";
 
-            if (!String.IsNullOrEmpty(outFilePath))
+            if (!String.IsNullOrEmpty(workload))
             {
-                tbCommandLine.Text = outFilePath;
-                ExecuteWorkload(outFilePath);
+                tbCommandLine.Text = workload;
+                ExecuteWorkload(workload);
             }
             else
             {
@@ -293,19 +293,19 @@ namespace ServerApp
                                                 {
 
                                                     display(3, "Backuping application data and settings");
-                                                    string pathLocalSample = System.Environment.GetEnvironmentVariable("LOCALAPPDATA") + "\\Packages\\" + package.Id.FamilyName + "\\LocalState";
-                                                    string pathTempSample = System.Environment.GetEnvironmentVariable("TEMP") + "\\CompanyStore";
-                                                    string pathSettingsSample = System.Environment.GetEnvironmentVariable("LOCALAPPDATA") + "\\Packages\\" + package.Id.FamilyName + "\\Settings";
-                                                    if (!Directory.Exists(pathTempSample))
-                                                        Directory.CreateDirectory(pathTempSample);
+                                                    string pathLocalState = System.Environment.GetEnvironmentVariable("LOCALAPPDATA") + "\\Packages\\" + package.Id.FamilyName + "\\LocalState";
+                                                    string pathBackup = System.Environment.GetEnvironmentVariable("TEMP") + "\\CompanyStore";
+                                                    string pathSettings = System.Environment.GetEnvironmentVariable("LOCALAPPDATA") + "\\Packages\\" + package.Id.FamilyName + "\\Settings";
+                                                    if (!Directory.Exists(pathBackup))
+                                                        Directory.CreateDirectory(pathBackup);
                                                     // cleanup the backup directory
-                                                    if (Directory.Exists(pathTempSample + "\\LocalState"))
-                                                        Directory.Delete(pathTempSample + "\\LocalState", true);
-                                                    if (Directory.Exists(pathTempSample + "\\Settings"))
-                                                        Directory.Delete(pathTempSample + "\\Settings", true);
+                                                    if (Directory.Exists(pathBackup + "\\LocalState"))
+                                                        Directory.Delete(pathBackup + "\\LocalState", true);
+                                                    if (Directory.Exists(pathBackup + "\\Settings"))
+                                                        Directory.Delete(pathBackup + "\\Settings", true);
                                                     // move the package data in the backup directory
-                                                    Directory.Move(pathLocalSample, pathTempSample + "\\LocalState");
-                                                    Directory.Move(pathSettingsSample, pathTempSample + "\\Settings");
+                                                    Directory.Move(pathLocalState, pathBackup + "\\LocalState");
+                                                    Directory.Move(pathSettings, pathBackup + "\\Settings");
 
                                                     needRestoreData = true;
 
@@ -315,7 +315,7 @@ namespace ServerApp
                                                     ManualResetEvent opCompletedEvent = new ManualResetEvent(false);
 
                                                     display(3, @"Uninstalling " + identityName);
-                                                    deploymentOperation.Completed = delegate (IAsyncOperationWithProgress<DeploymentResult, DeploymentProgress> depProgress, AsyncStatus actionInProgress)
+                                                    deploymentOperation.Completed = delegate (IAsyncOperationWithProgress<DeploymentResult, DeploymentProgress> depProgress, AsyncStatus status)
                                                     {
                                                         opCompletedEvent.Set();
                                                     };
@@ -346,8 +346,8 @@ namespace ServerApp
                                                     }	
                                                     if (package != null) // the package stays: its data goes back
                                                     {
-                                                        Directory.Move(pathTempSample + "\\LocalState", pathLocalSample);
-                                                        Directory.Move(pathTempSample + "\\Settings", pathSettingsSample);
+                                                        Directory.Move(pathBackup + "\\LocalState", pathLocalState);
+                                                        Directory.Move(pathBackup + "\\Settings", pathSettings);
                                                     }
                                                 }
                                             }
@@ -382,13 +382,13 @@ namespace ServerApp
                                     if (needRestoreData && package != null)
                                     {
                                         display(3, "Restoring application data and settings");
-                                        string pathLocalSample = System.Environment.GetEnvironmentVariable("LOCALAPPDATA") + "\\Packages\\" + package.Id.FamilyName + "\\LocalState";
-                                        string pathTempSample = System.Environment.GetEnvironmentVariable("TEMP") + "\\CompanyStore";
-                                        string pathSettingsSample = System.Environment.GetEnvironmentVariable("LOCALAPPDATA") + "\\Packages\\" + package.Id.FamilyName + "\\Settings";
-                                        Directory.Delete(pathLocalSample, true);
-                                        Directory.Move(pathTempSample + "\\LocalState", pathLocalSample);
-                                        Directory.Delete(pathSettingsSample, true);
-                                        Directory.Move(pathTempSample + "\\Settings", pathSettingsSample);
+                                        string pathLocalState = System.Environment.GetEnvironmentVariable("LOCALAPPDATA") + "\\Packages\\" + package.Id.FamilyName + "\\LocalState";
+                                        string pathBackup = System.Environment.GetEnvironmentVariable("TEMP") + "\\CompanyStore";
+                                        string pathSettings = System.Environment.GetEnvironmentVariable("LOCALAPPDATA") + "\\Packages\\" + package.Id.FamilyName + "\\Settings";
+                                        Directory.Delete(pathLocalState, true);
+                                        Directory.Move(pathBackup + "\\LocalState", pathLocalState);
+                                        Directory.Delete(pathSettings, true);
+                                        Directory.Move(pathBackup + "\\Settings", pathSettings);
                                     }
                                 }
 
@@ -430,14 +430,14 @@ namespace ServerApp
             display(3, @"Installing the certificate if needed");
             // Construct a Uri to the file selected by the user.
             string local_path = inputPackageUri.Substring(0, inputPackageUri.LastIndexOf("\\"));
-            string[] txtFiles = Directory.GetFiles(local_path + "\\", "*.cer");
-            foreach (string file in txtFiles)
+            string[] files = Directory.GetFiles(local_path + "\\", "*.cer");
+            foreach (string file in files)
             {
                 // Check whether the signer's certificate is installed in the set of trusted roots.
                 testCertInstall(file);
             }
-            txtFiles = Directory.GetFiles(local_path + "\\", "*.pfx");
-            foreach (string file in txtFiles)
+            files = Directory.GetFiles(local_path + "\\", "*.pfx");
+            foreach (string file in files)
             {
                 // Check whether the signer's certificate is installed in the set of trusted roots.
                 dependenciesVerificationOK = dependenciesVerificationOK && testCertInstall(file);
@@ -453,8 +453,8 @@ namespace ServerApp
             {
                 display(3, @"Installing dependencies...");
                 dependencyPackageFileUri = new List<Uri>();
-                txtFiles = Directory.GetFiles(local_path + "\\Dependencies", "*.appx");
-                foreach (string file in txtFiles)
+                files = Directory.GetFiles(local_path + "\\Dependencies", "*.appx");
+                foreach (string file in files)
                 {
                     dependencyPackageFileUri.Add(new Uri(file));
                 }
@@ -475,8 +475,8 @@ namespace ServerApp
                 if (Directory.Exists(local_path + "\\Dependencies\\" + LocalArchitecture + "\\"))
                 {
                     dependencyPackageFileUri = new List<Uri>();
-                    txtFiles = Directory.GetFiles(local_path + "\\Dependencies\\" + LocalArchitecture + "\\", "*.appx");
-                    foreach (string file in txtFiles)
+                    files = Directory.GetFiles(local_path + "\\Dependencies\\" + LocalArchitecture + "\\", "*.appx");
+                    foreach (string file in files)
                     {
                         dependencyPackageFileUri.Add(new Uri(file));
                     }
@@ -494,7 +494,7 @@ namespace ServerApp
             // Wait for the process itself not just the web framework call !
             display(1, identityName);
 
-            deploymentOperation.Completed = delegate (IAsyncOperationWithProgress<DeploymentResult, DeploymentProgress> depProgress, AsyncStatus actionInProgress)
+            deploymentOperation.Completed = delegate (IAsyncOperationWithProgress<DeploymentResult, DeploymentProgress> depProgress, AsyncStatus status)
             {
                 opCompletedEvent.Set();
             };
