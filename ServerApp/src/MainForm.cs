@@ -131,8 +131,6 @@ namespace ServerApp
 
             string[] arrayContent = query.Split('?');
 
-            Regex rgx = new Regex("", RegexOptions.IgnoreCase);
-
             if (arrayContent.Length >= 2) //parameters are always optional.
             {
                 if (arrayContent[0].EndsWith("/")) arrayContent[0] = arrayContent[0].Substring(0, arrayContent[0].Length - 1); //delete the ending '/' if there is one.
@@ -164,8 +162,7 @@ namespace ServerApp
                             {
                                 int iParamValStartPos = args[0].IndexOf("=") + 1;
                                 int iParamValEndPos = args[0].ToUpper().LastIndexOf(".EXE");
-                                string exeParams = args[0];                               
-                                string exePath = exeParams.Substring(iParamValStartPos, iParamValEndPos - iParamValStartPos + 4);
+                                string exePath = args[0].Substring(iParamValStartPos, iParamValEndPos - iParamValStartPos + 4);
                                 string argsPath = args[0].Substring(iParamValEndPos + 4);
 
                                 if (!File.Exists(exePath))
@@ -206,7 +203,7 @@ namespace ServerApp
                                     {
 
                                         string uriActionArgument = "ms-windows-store:PDP?PFN=" + packageName;
-                                        Process p = Process.Start(uriActionArgument);
+                                        Process.Start(uriActionArgument);
                                         Application.Exit();
                                     }
                                     else
@@ -232,7 +229,7 @@ namespace ServerApp
                                         }
                                     }
                                 }
-                                catch(Exception error)
+                                catch(Exception)
                                 {
                                     display(3, @"unknown error");
                                     break;
@@ -581,21 +578,21 @@ namespace ServerApp
                 this.BeginInvoke(new UpdateUIDelegate(UpdateUI), element, data);
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
         }
         private void startProgress(object appName)
         {
-            display(3, (string)appName + "...");
+            display(3, appName + "...");
 
             while (installing)
             {
                 display(2, null);
                 Thread.Sleep(100);
             }
-            display(3, (string)appName + " installed.");
+            display(3, appName + " installed.");
         }
 
         private void progress()
@@ -632,8 +629,6 @@ namespace ServerApp
         {
             try
             {
-                bool fileExists = File.Exists(filename);
-
                 using (StreamReader sr = new StreamReader(filename))
                 {
                     string xml = sr.ReadToEnd();
