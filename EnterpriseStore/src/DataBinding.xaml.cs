@@ -29,7 +29,7 @@ namespace Enterprise_Store
             // Installed apps are loaded before the window is built, so the window can read
             // InstalledApps while it is being constructed. W8CSConf is only set after Show
             // returns, so it is still null while the window is being built and shown.
-            LoadAuctionData();
+            LoadInstalledApps();
 
             MainWindow window = new MainWindow(this);
             
@@ -63,7 +63,7 @@ namespace Enterprise_Store
             set { installedApps = value; }
         }
 
-        private void LoadAuctionData()
+        private void LoadInstalledApps()
         {
             // Get a list of all of the packages installed for the current user.
             PackageManager PackageMgr = new PackageManager();
